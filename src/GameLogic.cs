@@ -754,6 +754,26 @@ public partial class GameLogic : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Tries the straight line from the weapon to from, then from mirrored in the right and in the left
+	/// wall for one bounce. The direction is the first that reaches targetCell.
+	/// </summary>
+	private bool CanShootAnyDirection(Vector2 from, Cell targetCell, out Vector2 direction)
+	{
+		Vector2 weapon = Weapon.transform.position;
+		foreach (float x in new[] {from.x, 2*rightx - from.x, 2*leftx - from.x})
+		{
+			direction = (new Vector2(x, from.y) - weapon).normalized;
+			if (CanShoot(weapon, targetCell, direction))
+			{
+				return true;
+			}
+		}
+
+		direction = Vector2.zero;
+		return false;
+	}
+
+	/// <summary>
 	/// Traces the shot in steps of 1/30 unit and places one dot every 30 steps, or every unit.
 	/// Without super aim it stops at the first ball or at the ceiling. With super aim it stops at
 	/// the first bounce or hit and marks the landing cell with the big point.

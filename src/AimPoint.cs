@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class AimPoint
+{
+	public GameObject aim;
+
+	public SpriteRenderer renderer;
+
+	public bool enabled;
+
+	public void CheckEnabled()
+	{
+		aim.SetActive(enabled);
+	}
+}

@@ -1,0 +1,19 @@
+public class BaseColorCandy : CandyObject
+{
+	public ColorKind color;
+
+	public override ColorKind GetColor()
+	{
+		return color;
+	}
+
+	public bool CanBurn()
+	{
+		return !burning;
+	}
+
+	public bool FitColor(ColorKind other)
+	{
+		return color == other;
+	}
+}
