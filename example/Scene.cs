@@ -67,7 +67,7 @@ public class Scene
 		Level.MoveLimit = 25;
 		Level.WinCondition = WinCondition.Scores;
 		Level.TargetScore = 500;
-		Level.StarScores = new[] { 500, 700, 900 };
+		Level.StarScores = new[] { 500, 550, 600 };
 		Level.Reward = 20;
 		Level.Cells = new CellConfig[53];
 		for (int i = 0; i < Level.Cells.Length; i++)
@@ -101,7 +101,8 @@ public class Scene
 	}
 
 	/// <summary>
-	/// Clicks the button with that label where the screen drew it in the last frame; false when none was.
+	/// Clicks the button with that label where the screen drew it in the last frame, a frame down and a frame
+	/// up; false when none was drawn.
 	/// </summary>
 	public bool Click(string label)
 	{
@@ -115,6 +116,7 @@ public class Scene
 		Input.held.Add(KeyCode.Mouse0);
 		Engine.Frame();
 		Input.held.Remove(KeyCode.Mouse0);
+		Engine.Frame();
 		return true;
 	}
 

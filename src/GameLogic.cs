@@ -261,7 +261,7 @@ public partial class GameLogic : MonoBehaviour
 			Debug.LogWarning("No win condition");
 		}
 
-		if (dev || The.gameKind == GameKind.Editor)
+		if (dev || The.gameKind == GameKind.Editor || The.gameKind == GameKind.RandomServerLevel)
 		{
 			StartGame();
 		}

@@ -420,6 +420,9 @@ namespace UnityEngine
 			Time.timeScale = 1f;
 			Input.held.Clear();
 			Input.EndFrame();
+			// Twice: nothing drawn now, nor in the frame before.
+			GUI.EndFrame();
+			GUI.EndFrame();
 			Application.loadedLevelName = null;
 		}
 
