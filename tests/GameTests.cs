@@ -161,7 +161,7 @@ public class GameTests
 		Vector3 lastDot = Engine.Components<SpriteRenderer>().Last(r => r.name == "Aim").transform.position;
 		Assert.Equal(10f, lastDot.x, 1);
 
-		Drag(5f, -3f, 8f, -12.8f);
+		Drag(5f, -3f, 2f, -12.6f);
 		Frames(60);
 		Assert.Equal(0, (int) Game.moves);
 
@@ -308,7 +308,10 @@ public class GameTests
 	[Fact]
 	public void TheBotShootsIntoTheCellItChose()
 	{
-		Board("R..........");
+		// The only cell beside a red ball is a pocket that no shot reaches.
+		Board("GR.RG......", "GGGG......");
+		Frames(1);
+		Loaded.Color = ColorKind.Red;
 		GlobalSetup.bot = true;
 		Frames(60);
 		string move = output.ToString().Split('\n').First(line => line.StartsWith("Best move"));
