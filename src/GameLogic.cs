@@ -797,7 +797,7 @@ public partial class GameLogic : MonoBehaviour
 			if (MoveAndReflect(ref center, vector))
 			{
 				vector.x = -vector.x;
-				if (!superAim)
+				if (superAim)
 				{
 					supperAimRebound = true;
 				}

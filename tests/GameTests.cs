@@ -158,8 +158,8 @@ public class GameTests
 		Frames(1);
 		MouseAt(9.5f, -8f);
 		Frames(1);
-		Vector3 lastDot = Engine.Components<SpriteRenderer>().Last(r => r.name == "Aim").transform.position;
-		Assert.Equal(10f, lastDot.x, 1);
+		float[] dots = Engine.Components<SpriteRenderer>().Where(r => r.name == "Aim").Select(r => r.transform.position.x).ToArray();
+		Assert.True(dots.Max() > 9.5f && dots.Last() < 9f);
 
 		Drag(5f, -3f, 2f, -12.6f);
 		Frames(60);
