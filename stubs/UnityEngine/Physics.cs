@@ -37,20 +37,20 @@ namespace UnityEngine
 		{
 			Vector3 origin = transform.position + new Vector3((point.x - Screen.width/2f)/PixelsPerUnit,
 				(point.y - Screen.height/2f)/PixelsPerUnit);
-			return new Ray(origin, new Vector3(0f, 0f, 1f));
+			return new Ray(origin);
 		}
 	}
 
+	/// <summary>
+	/// Every ray looks along +z.
+	/// </summary>
 	public struct Ray
 	{
 		public Vector3 origin;
 
-		public Vector3 direction;
-
-		public Ray(Vector3 origin, Vector3 direction)
+		public Ray(Vector3 origin)
 		{
 			this.origin = origin;
-			this.direction = direction;
 		}
 	}
 
