@@ -604,7 +604,7 @@ public partial class GameLogic : MonoBehaviour
 		while (i > 0)
 		{
 			ColorKind color = GetRandomColor();
-			GameObject bonusBall = The.gameLogic.AddChild(
+			GameObject bonusBall = AddChild(
 				GamePrefabs.instance.GetPrefab(ItemKind.Normal, color, true), Vector3.zero);
 			bonusBall.transform.position = Weapon.transform.position;
 			CandyObject candyComponent = bonusBall.GetComponent<CandyObject>() ?? bonusBall.AddComponent<NormalCandy>();
@@ -739,7 +739,7 @@ public partial class GameLogic : MonoBehaviour
 				dir.x = -dir.x;
 			}
 
-			foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(pos, 0.15f))
+			foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(pos, BallRadius))
 			{
 				if (collider2D.gameObject.layer == LayerMask.NameToLayer("Ceil") ||
 					collider2D.gameObject.layer == LayerMask.NameToLayer("Candy"))
@@ -804,7 +804,7 @@ public partial class GameLogic : MonoBehaviour
 			}
 
 			bool flag = false;
-			foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(center, 0.15f))
+			foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(center, BallRadius))
 			{
 				if (collider2D.gameObject.layer == LayerMask.NameToLayer("Ceil") ||
 					collider2D.gameObject.layer == LayerMask.NameToLayer("Candy"))
@@ -921,7 +921,7 @@ public partial class GameLogic : MonoBehaviour
 	/// </summary>
 	public static float GetAngle(Vector2 a)
 	{
-		float num = Mathf.Atan2(a.y, a.x)*57.29578f - 90f;
+		float num = Mathf.Atan2(a.y, a.x)*Mathf.Rad2Deg - 90f;
 		if (num < -180f)
 		{
 			num += 360f;
@@ -1236,7 +1236,7 @@ public partial class GameLogic : MonoBehaviour
 
 		// Hex rows are offset: odd rows sit half a cell right, so the diagonal neighbours of an
 		// even row are at columns c-1 and c, and of an odd row at c and c+1.
-		int num = ((cell.row%2 != 1) ? (-1) : 0);
+		int num = cell.row%2 != 1 ? -1 : 0;
 		if (cell.row > 0 && cells.Count > cell.row - 1)
 		{
 			if (cell.column + num >= 0 && cell.column + num < cells[cell.row - 1].Length)
@@ -1277,7 +1277,7 @@ public partial class GameLogic : MonoBehaviour
 
 		foreach (ColorKind item in new HashSet<ColorKind>(toBurnLinkedCandies))
 		{
-			foreach (Cell[] cell in The.gameLogic.cells)
+			foreach (Cell[] cell in cells)
 			{
 				foreach (Cell cell2 in cell)
 				{
@@ -1365,7 +1365,7 @@ public partial class GameLogic : MonoBehaviour
 	/// </summary>
 	private Cell GetAlignedPosition(Vector3 position)
 	{
-		position -= The.gameLogic.Board.transform.position;
+		position -= Board.transform.position;
 		int num = -Mathf.RoundToInt(position.y);
 		float num2 = position.x;
 		if (num%2 == 1)
@@ -1532,7 +1532,7 @@ public partial class GameLogic : MonoBehaviour
 		if (Utils.GetKeyDown(KeyCode.F11))
 		{
 			moves = MoveLimit;
-			passedTime = (float) TimeLimit.GetValue();
+			passedTime = TimeLimit.GetValue();
 			score = The.level.TargetScore;
 			GameGui.instance.Sync();
 		}
@@ -1583,7 +1583,7 @@ public partial class GameLogic : MonoBehaviour
 
 	private Vector3 GetRandomPinballStartPosition()
 	{
-		return (PinballSpawnPoints[Random.Range(0, PinballSpawnPoints.Length)].position);
+		return PinballSpawnPoints[Random.Range(0, PinballSpawnPoints.Length)].position;
 	}
 
 	/// <summary>
@@ -1592,7 +1592,7 @@ public partial class GameLogic : MonoBehaviour
 	/// </summary>
 	private int GetBallCountForPinball()
 	{
-		int stars = ProgressLogic.GetStars(The.level, (int)score);
+		int stars = ProgressLogic.GetStars(The.level, score);
 		switch (stars)
 		{
 			case 3:
@@ -1913,7 +1913,7 @@ public partial class GameLogic : MonoBehaviour
 	{
 		// The loaded bullet is swapped for an explosive one and the old object is destroyed.
 		Bullet bullet = SpareBullets[0];
-		GameObject gameObject = GamePrefabs.instance.GetPrefab(ItemKind.Explosive, ColorKind.Random, true) as GameObject;
+		GameObject gameObject = GamePrefabs.instance.GetPrefab(ItemKind.Explosive, ColorKind.Random, true);
 		GameObject gameObject2 =
 			Instantiate(gameObject, BulletSpawn.transform.position, Quaternion.Euler(0f, 0f, angle)) as GameObject;
 		Bullet component = gameObject2.GetComponent<Bullet>() ?? gameObject2.AddComponent<Bullet>();

@@ -233,6 +233,8 @@ namespace UnityEngine
 
 	public static class Mathf
 	{
+		public const float Rad2Deg = 57.29578f;
+
 		public static float Max(float a, float b)
 		{
 			return Math.Max(a, b);
