@@ -377,8 +377,7 @@ public partial class GameLogic : MonoBehaviour
 			return null;
 		}
 
-		GameObject sourceObject = GamePrefabs.instance.Bullet[num];
-		GameObject gameObject = Instantiate(sourceObject, BulletSpawn.transform.position,
+		GameObject gameObject = Instantiate(GamePrefabs.instance.Bullet[num], BulletSpawn.transform.position,
 			Quaternion.Euler(0f, 0f, angle)) as GameObject;
 		Bullet component = gameObject.GetComponent<Bullet>();
 		component.Color = colorKind;
@@ -484,8 +483,7 @@ public partial class GameLogic : MonoBehaviour
 						// A shot fires on release only over the aiming collider, so releasing
 						// elsewhere cancels it.
 						pressed = false;
-						RaycastHit[] array = Physics.RaycastAll(Camera.main.ScreenPointToRay(mousePosition));
-						foreach (RaycastHit raycastHit in array)
+						foreach (RaycastHit raycastHit in Physics.RaycastAll(Camera.main.ScreenPointToRay(mousePosition)))
 						{
 							if (raycastHit.collider.name == "AimingCollider")
 							{
@@ -702,8 +700,7 @@ public partial class GameLogic : MonoBehaviour
 	private void UpdateAim(Vector3 mousePosition)
 	{
 		bool overAimingCollider = false;
-		RaycastHit[] array = Physics.RaycastAll(Camera.main.ScreenPointToRay(mousePosition));
-		foreach (RaycastHit raycastHit in array)
+		foreach (RaycastHit raycastHit in Physics.RaycastAll(Camera.main.ScreenPointToRay(mousePosition)))
 		{
 			if (raycastHit.collider.name == "AimingCollider")
 			{
@@ -1200,8 +1197,7 @@ public partial class GameLogic : MonoBehaviour
 
 		HashSet<Cell> pool = new HashSet<Cell>();
 		pool.Add(cell);
-		int num;
-		for (num = 0; num < radius; num++)
+		for (int i = 0; i < radius; i++)
 		{
 			foreach (Cell pooledCell in new HashSet<Cell>(pool))
 			{
@@ -1336,12 +1332,11 @@ public partial class GameLogic : MonoBehaviour
 
 		for (int i = cells.Count - 1; i >= 0; i--)
 		{
-			Cell[] array = cells[i];
-			foreach (Cell cell3 in array)
+			foreach (Cell cell in cells[i])
 			{
-				if (cell3.candy != null && !processed.Contains(cell3))
+				if (cell.candy != null && !processed.Contains(cell))
 				{
-					cell3.candy.Drop();
+					cell.candy.Drop();
 				}
 			}
 		}
@@ -1700,8 +1695,7 @@ public partial class GameLogic : MonoBehaviour
 
 	public void Pack()
 	{
-		bool flag = PackRaw();
-		if (flag)
+		if (PackRaw())
 		{
 			StartCoroutine(ShiftLevel());
 		}
@@ -1717,22 +1711,18 @@ public partial class GameLogic : MonoBehaviour
 		bool result = false;
 		while (cells.Count > 1)
 		{
-			Cell[] array = cells[cells.Count - 1];
-			bool flag = true;
-			Cell[] array2 = array;
-			foreach (Cell cell in array2)
+			bool empty = true;
+			foreach (Cell cell in cells[cells.Count - 1])
 			{
-				flag = (flag && cell.IsEmpty());
+				empty = empty && cell.IsEmpty();
 			}
 
-			array = cells[cells.Count - 2];
-			Cell[] array3 = array;
-			foreach (Cell cell2 in array3)
+			foreach (Cell cell in cells[cells.Count - 2])
 			{
-				flag = (flag && cell2.IsEmpty());
+				empty = empty && cell.IsEmpty();
 			}
 
-			if (flag)
+			if (empty)
 			{
 				cells.RemoveAt(cells.Count - 1);
 				result = true;
@@ -1753,8 +1743,7 @@ public partial class GameLogic : MonoBehaviour
 			return null;
 		}
 
-		Cell[] array = cells[0];
-		return array;
+		return cells[0];
 	}
 
 	/// <summary>
@@ -1768,19 +1757,16 @@ public partial class GameLogic : MonoBehaviour
 			return 0;
 		}
 
-		Cell[] array = cells[0];
-		int num = 0;
-		Cell[] array2 = array;
-		foreach (Cell cell in array2)
+		int emptyCells = 0;
+		foreach (Cell cell in cells[0])
 		{
 			if (cell.IsEmpty())
 			{
-				num++;
+				emptyCells++;
 			}
 		}
 
-		int num2 = The.level.TargetEmptyCells - num;
-		return num2;
+		return The.level.TargetEmptyCells - emptyCells;
 	}
 
 	internal bool IsFirstRow(Cell cell)
