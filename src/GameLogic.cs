@@ -228,8 +228,8 @@ public partial class GameLogic : MonoBehaviour
 
 		Integration.Init();
 		originalBoardPosition = Board.transform.position;
-		GameObject gameObject = Instantiate(original.gameObject) as GameObject;
-		The.level = gameObject.GetComponent<LevelConfig>();
+		GameObject levelObject = Instantiate(original.gameObject) as GameObject;
+		The.level = levelObject.GetComponent<LevelConfig>();
 		The.level.Check();
 		MoveLimit = GlobalLogic.GetLimitUsingDynamicDifficulty(The.level, The.level.MoveLimit);
 		TimeLimit = GlobalLogic.GetLimitUsingDynamicDifficulty(The.level, The.level.TimeLimit);
@@ -286,10 +286,10 @@ public partial class GameLogic : MonoBehaviour
 
 	public void IncBallsByColor(ColorKind color)
 	{
-		int num;
-		if (ballsByColor.TryGetValue(color, out num))
+		int count;
+		if (ballsByColor.TryGetValue(color, out count))
 		{
-			ballsByColor[color] = num + 1;
+			ballsByColor[color] = count + 1;
 		}
 		else
 		{
@@ -299,10 +299,10 @@ public partial class GameLogic : MonoBehaviour
 
 	public void DecBallsByColor(ColorKind color)
 	{
-		int num;
-		if (ballsByColor.TryGetValue(color, out num))
+		int count;
+		if (ballsByColor.TryGetValue(color, out count))
 		{
-			ballsByColor[color] = num - 1;
+			ballsByColor[color] = count - 1;
 		}
 		else
 		{
@@ -327,9 +327,9 @@ public partial class GameLogic : MonoBehaviour
 
 		AddRow();
 		Pack();
-		foreach (Cell[] cell2 in cells)
+		foreach (Cell[] row in cells)
 		{
-			foreach (Cell cell in cell2)
+			foreach (Cell cell in row)
 			{
 				if (cell.candy != null)
 				{
@@ -370,18 +370,18 @@ public partial class GameLogic : MonoBehaviour
 	private Bullet CreateBullet()
 	{
 		ColorKind colorKind = GenerateBulletColor();
-		int num = (int) colorKind;
-		if (GamePrefabs.instance.Bullet.Length <= num)
+		int colorIndex = (int) colorKind;
+		if (GamePrefabs.instance.Bullet.Length <= colorIndex)
 		{
-			Debug.LogError("Color kind: " + colorKind + " " + num);
+			Debug.LogError("Color kind: " + colorKind + " " + colorIndex);
 			return null;
 		}
 
-		GameObject gameObject = Instantiate(GamePrefabs.instance.Bullet[num], BulletSpawn.transform.position,
+		GameObject bulletObject = Instantiate(GamePrefabs.instance.Bullet[colorIndex], BulletSpawn.transform.position,
 			Quaternion.Euler(0f, 0f, angle)) as GameObject;
-		Bullet component = gameObject.GetComponent<Bullet>();
-		component.Color = colorKind;
-		return component;
+		Bullet bullet = bulletObject.GetComponent<Bullet>();
+		bullet.Color = colorKind;
+		return bullet;
 	}
 
 	private void AssignSpareBullets()
@@ -607,7 +607,7 @@ public partial class GameLogic : MonoBehaviour
 			bonusBall.transform.position = Weapon.transform.position;
 			CandyObject candyComponent = bonusBall.GetComponent<CandyObject>() ?? bonusBall.AddComponent<NormalCandy>();
 			candyComponent.Drop();
-			var randomAngle = Random.Range(-30, 30);
+			int randomAngle = Random.Range(-30, 30);
 			bonusBall.transform.rotation = Quaternion.Euler(0f, 0f, randomAngle);
 			bonusBall.rigidbody2D.velocity = bonusBall.transform.rotation * new Vector3(0, 15);
 			moves++;
@@ -622,22 +622,22 @@ public partial class GameLogic : MonoBehaviour
 	/// </summary>
 	private Cell GetBestMove(ColorKind color, out Vector2 outdirection)
 	{
-		Cell cell = cells[0][0];
-		int num = int.MinValue;
-		Vector2 vector = Vector2.one;
+		Cell bestCell = cells[0][0];
+		int bestScore = int.MinValue;
+		Vector2 bestDirection = Vector2.one;
 		// 8.7 is the same visible-row threshold that ShiftLevel uses.
 		for (int i = cells.Count - 1; i >= Mathf.Max(0f, cells.Count - 8.7f); i--)
 		{
 			for (int j = 0; j < cells[i].Length; j++)
 			{
-				Cell cell2 = cells[i][j];
-				if (!cell2.IsEmpty())
+				Cell cell = cells[i][j];
+				if (!cell.IsEmpty())
 				{
 					continue;
 				}
 
 				int ncount = 0;
-				ForEachNeighbour(cell2,
+				ForEachNeighbour(cell,
 					delegate(Cell c)
 					{
 						if (!c.IsEmpty())
@@ -650,43 +650,43 @@ public partial class GameLogic : MonoBehaviour
 					continue;
 				}
 
-				int estimatedScore = cell2.GetEstimatedScore(color);
-				if (estimatedScore <= num)
+				int estimatedScore = cell.GetEstimatedScore(color);
+				if (estimatedScore <= bestScore)
 				{
 					continue;
 				}
 
 				Vector2 direction;
-				if (CanShootAnyDirection(cell2.globalPosition - new Vector2(0.25f, 0f), cell2, out direction))
+				if (CanShootAnyDirection(cell.globalPosition - new Vector2(0.25f, 0f), cell, out direction))
 				{
-					num = estimatedScore;
-					cell = cell2;
-					vector = direction;
+					bestScore = estimatedScore;
+					bestCell = cell;
+					bestDirection = direction;
 				}
-				else if (CanShootAnyDirection(cell2.globalPosition + new Vector2(0.25f, 0f), cell2, out direction))
+				else if (CanShootAnyDirection(cell.globalPosition + new Vector2(0.25f, 0f), cell, out direction))
 				{
-					num = estimatedScore;
-					cell = cell2;
-					vector = direction;
+					bestScore = estimatedScore;
+					bestCell = cell;
+					bestDirection = direction;
 				}
 			}
 		}
 
-		AddAimPoint(cell.globalPosition, true);
-		outdirection = vector;
-		Debug.Log("Best move " + cell + " " + num);
-		return cell;
+		AddAimPoint(bestCell.globalPosition, true);
+		outdirection = bestDirection;
+		Debug.Log("Best move " + bestCell + " " + bestScore);
+		return bestCell;
 	}
 
 	private void DropAll()
 	{
-		foreach (Cell[] cell in cells)
+		foreach (Cell[] row in cells)
 		{
-			foreach (Cell cell2 in cell)
+			foreach (Cell cell in row)
 			{
-				if (cell2.candy != null)
+				if (cell.candy != null)
 				{
-					cell2.candy.Drop();
+					cell.candy.Drop();
 				}
 			}
 		}
@@ -787,8 +787,8 @@ public partial class GameLogic : MonoBehaviour
 			aimPoints[i].enabled = false;
 		}
 
-		int num = 0;
-		GameObject gameObject = null;
+		int step = 0;
+		GameObject hitObject = null;
 		while (true)
 		{
 			if (MoveAndReflect(ref center, vector))
@@ -800,18 +800,18 @@ public partial class GameLogic : MonoBehaviour
 				}
 			}
 
-			bool flag = false;
+			bool hit = false;
 			foreach (Collider2D collider2D in Physics2D.OverlapCircleAll(center, BallRadius))
 			{
 				if (collider2D.gameObject.layer == LayerMask.NameToLayer("Ceil") ||
 					collider2D.gameObject.layer == LayerMask.NameToLayer("Candy"))
 				{
-					gameObject = collider2D.gameObject;
-					flag = true;
+					hitObject = collider2D.gameObject;
+					hit = true;
 				}
 			}
 
-			if (flag)
+			if (hit)
 			{
 				if (!superAim)
 				{
@@ -820,12 +820,12 @@ public partial class GameLogic : MonoBehaviour
 				supperAimRebound = true;
 			}
 
-			if ((num%moveCount == 0 && num > 0) || supperAimRebound)
+			if ((step%moveCount == 0 && step > 0) || supperAimRebound)
 			{
 				// This is a ceiling division, so at 30 steps per dot the path is cut once it needs
 				// more dots than the pool holds.
-				int num3 = (num + moveCount - 1)/moveCount;
-				if (num3 >= aimPoints.Count)
+				int dots = (step + moveCount - 1)/moveCount;
+				if (dots >= aimPoints.Count)
 				{
 					break;
 				}
@@ -837,13 +837,13 @@ public partial class GameLogic : MonoBehaviour
 				}
 			}
 
-			num++;
+			step++;
 		}
 
-		if (superAim && gameObject != null)
+		if (superAim && hitObject != null)
 		{
-			CandyObject component = gameObject.GetComponent<CandyObject>();
-			Cell landCell = GetLandCell(center, vector, component);
+			CandyObject candy = hitObject.GetComponent<CandyObject>();
+			Cell landCell = GetLandCell(center, vector, candy);
 			AddAimPoint(landCell.globalPosition, true);
 		}
 
@@ -918,13 +918,13 @@ public partial class GameLogic : MonoBehaviour
 	/// </summary>
 	public static float GetAngle(Vector2 a)
 	{
-		float num = Mathf.Atan2(a.y, a.x)*Mathf.Rad2Deg - 90f;
-		if (num < -180f)
+		float degrees = Mathf.Atan2(a.y, a.x)*Mathf.Rad2Deg - 90f;
+		if (degrees < -180f)
 		{
-			num += 360f;
+			degrees += 360f;
 		}
 
-		return num;
+		return degrees;
 	}
 
 	/// <summary>
@@ -1044,13 +1044,13 @@ public partial class GameLogic : MonoBehaviour
 		{
 			if (candyObject != null)
 			{
-				List<Cell> cells = new List<Cell>();
+				List<Cell> emptyNeighbours = new List<Cell>();
 				ForEachNeighbour(candyObject.Cell,
-					delegate(Cell x) { if (x.IsEmpty()) cells.Add(x); });
-				if (cells.Count > 0)
+					delegate(Cell x) { if (x.IsEmpty()) emptyNeighbours.Add(x); });
+				if (emptyNeighbours.Count > 0)
 				{
 					Vector2 localPosition = Board.InverseTransformPoint(position);
-					cells.Sort(
+					emptyNeighbours.Sort(
 						delegate(Cell cell1, Cell cell2)
 						{
 							if (cell1 == cell2)
@@ -1066,7 +1066,7 @@ public partial class GameLogic : MonoBehaviour
 
 							return -1;
 						});
-					alignedPosition = cells[0];
+					alignedPosition = emptyNeighbours[0];
 				}
 			}
 
@@ -1093,24 +1093,24 @@ public partial class GameLogic : MonoBehaviour
 	private bool CheckBurn(Cell cell)
 	{
 		HashSet<Cell> processed = new HashSet<Cell>();
-		HashSet<Cell> hashSet = new HashSet<Cell>();
+		HashSet<Cell> fits = new HashSet<Cell>();
 		if (cell.candy is NormalCandy)
 		{
-			CalculateColors(cell.candy.GetColor(), cell, processed, hashSet);
-			if (hashSet.Count >= 3)
+			CalculateColors(cell.candy.GetColor(), cell, processed, fits);
+			if (fits.Count >= 3)
 			{
 				// Points per burned ball grow with the combo: 10, 15, 20, and so on. Double score
 				// starts once the counter reaches 5.
-				int num = 10 + successfulComboCounter*5;
+				int points = 10 + successfulComboCounter*5;
 				successfulComboCounter++;
 				if (successfulComboCounter >= 5)
 				{
 					SetDoubleScoreMode();
 				}
 
-				foreach (Cell item in hashSet)
+				foreach (Cell item in fits)
 				{
-					AddScore(num, item.candy.gameObject, item.candy.GetColor());
+					AddScore(points, item.candy.gameObject, item.candy.GetColor());
 					item.candy.BurnCoroutine();
 				}
 
@@ -1232,17 +1232,17 @@ public partial class GameLogic : MonoBehaviour
 
 		// Hex rows are offset: odd rows sit half a cell right, so the diagonal neighbours of an
 		// even row are at columns c-1 and c, and of an odd row at c and c+1.
-		int num = cell.row%2 != 1 ? -1 : 0;
+		int offset = cell.row%2 != 1 ? -1 : 0;
 		if (cell.row > 0 && cells.Count > cell.row - 1)
 		{
-			if (cell.column + num >= 0 && cell.column + num < cells[cell.row - 1].Length)
+			if (cell.column + offset >= 0 && cell.column + offset < cells[cell.row - 1].Length)
 			{
-				action(cells[cell.row - 1][cell.column + num]);
+				action(cells[cell.row - 1][cell.column + offset]);
 			}
 
-			if (cell.column + num + 1 < cells[cell.row - 1].Length && cell.column + num + 1 >= 0)
+			if (cell.column + offset + 1 < cells[cell.row - 1].Length && cell.column + offset + 1 >= 0)
 			{
-				action(cells[cell.row - 1][cell.column + num + 1]);
+				action(cells[cell.row - 1][cell.column + offset + 1]);
 			}
 		}
 
@@ -1253,14 +1253,14 @@ public partial class GameLogic : MonoBehaviour
 			return;
 		}
 
-		if (cell.column + num >= 0 && cell.column + num < cells[cell.row + 1].Length)
+		if (cell.column + offset >= 0 && cell.column + offset < cells[cell.row + 1].Length)
 		{
-			action(cells[cell.row + 1][cell.column + num]);
+			action(cells[cell.row + 1][cell.column + offset]);
 		}
 
-		if (cell.column + num + 1 < cells[cell.row + 1].Length && cell.column + num + 1 >= 0)
+		if (cell.column + offset + 1 < cells[cell.row + 1].Length && cell.column + offset + 1 >= 0)
 		{
-			action(cells[cell.row + 1][cell.column + num + 1]);
+			action(cells[cell.row + 1][cell.column + offset + 1]);
 		}
 	}
 
@@ -1273,11 +1273,11 @@ public partial class GameLogic : MonoBehaviour
 
 		foreach (ColorKind item in new HashSet<ColorKind>(toBurnLinkedCandies))
 		{
-			foreach (Cell[] cell in cells)
+			foreach (Cell[] row in cells)
 			{
-				foreach (Cell cell2 in cell)
+				foreach (Cell cell in row)
 				{
-					LinkedCandy linkedCandy = cell2.candy as LinkedCandy;
+					LinkedCandy linkedCandy = cell.candy as LinkedCandy;
 					if (linkedCandy != null && linkedCandy.FitColor(item))
 					{
 						linkedCandy.Kill();
@@ -1295,13 +1295,13 @@ public partial class GameLogic : MonoBehaviour
 	/// </summary>
 	private void CheckFall()
 	{
-		HashSet<Cell> hashSet = new HashSet<Cell>();
+		HashSet<Cell> selected = new HashSet<Cell>();
 		HashSet<Cell> processed = new HashSet<Cell>();
 		foreach (Cell cell in cells[0])
 		{
 			if (cell.candy != null)
 			{
-				hashSet.Add(cell);
+				selected.Add(cell);
 				processed.Add(cell);
 			}
 		}
@@ -1309,9 +1309,9 @@ public partial class GameLogic : MonoBehaviour
 		while (true)
 		{
 			HashSet<Cell> newSelected = new HashSet<Cell>();
-			foreach (Cell cell2 in hashSet)
+			foreach (Cell cell in selected)
 			{
-				ForEachNeighbour(cell2,
+				ForEachNeighbour(cell,
 					delegate(Cell x)
 					{
 						if (x.candy != null && !processed.Contains(x))
@@ -1327,7 +1327,7 @@ public partial class GameLogic : MonoBehaviour
 				break;
 			}
 
-			hashSet = newSelected;
+			selected = newSelected;
 		}
 
 		for (int i = cells.Count - 1; i >= 0; i--)
@@ -1361,46 +1361,46 @@ public partial class GameLogic : MonoBehaviour
 	private Cell GetAlignedPosition(Vector3 position)
 	{
 		position -= Board.transform.position;
-		int num = -Mathf.RoundToInt(position.y);
-		float num2 = position.x;
-		if (num%2 == 1)
+		int row = -Mathf.RoundToInt(position.y);
+		float x = position.x;
+		if (row%2 == 1)
 		{
-			num2 -= 0.5f;
+			x -= 0.5f;
 		}
 
-		int num3 = Mathf.RoundToInt(num2);
+		int column = Mathf.RoundToInt(x);
 		// Keeps at least one spare row below the target, so a ball landing under the last row
 		// always has a cell to fill.
-		while (cells.Count <= num + 1)
+		while (cells.Count <= row + 1)
 		{
 			AddRow();
 		}
 
-		if (num >= cells.Count)
+		if (row >= cells.Count)
 		{
-			Debug.LogError("Cell y " + num + " is out of bounds");
-			num = cells.Count - 1;
+			Debug.LogError("Cell y " + row + " is out of bounds");
+			row = cells.Count - 1;
 		}
 
-		if (num < 0)
+		if (row < 0)
 		{
-			Debug.LogError("Cell y " + num + " is out of bounds");
-			num = 0;
+			Debug.LogError("Cell y " + row + " is out of bounds");
+			row = 0;
 		}
 
 		// The column is clamped into the row, so a position just past a border still maps to an
 		// edge cell.
-		if (num3 >= cells[num].Length)
+		if (column >= cells[row].Length)
 		{
-			num3 = cells[num].Length - 1;
+			column = cells[row].Length - 1;
 		}
 
-		if (num3 < 0)
+		if (column < 0)
 		{
-			num3 = 0;
+			column = 0;
 		}
 
-		return cells[num][num3];
+		return cells[row][column];
 	}
 
 	private void AddRow()
@@ -1825,13 +1825,13 @@ public partial class GameLogic : MonoBehaviour
 			SoundUtils.PlaySound(SoundFxManager.instance.ballsRemainingLast);
 		}
 
-		foreach (Cell[] cell in cells)
+		foreach (Cell[] row in cells)
 		{
-			foreach (Cell cell2 in cell)
+			foreach (Cell cell in row)
 			{
-				if (cell2.candy != null)
+				if (cell.candy != null)
 				{
-					cell2.candy.AfterMove();
+					cell.candy.AfterMove();
 				}
 			}
 		}
@@ -1841,15 +1841,15 @@ public partial class GameLogic : MonoBehaviour
 
 	public void AddScore(int scores, GameObject context, ColorKind colorKind)
 	{
-		int num = 1;
+		int multiplier = 1;
 		if (doubleScoreMode)
 		{
-			num = 2;
+			multiplier = 2;
 		}
 
-		score += scores*num;
+		score += scores*multiplier;
 		GameGui.instance.Sync();
-		GuiBase.SpawnColoredText(context.transform.position, scores, (int) colorKind, num);
+		GuiBase.SpawnColoredText(context.transform.position, scores, (int) colorKind, multiplier);
 	}
 
 	public IEnumerator ChangeColor()
@@ -1899,12 +1899,12 @@ public partial class GameLogic : MonoBehaviour
 	{
 		// The loaded bullet is swapped for an explosive one and the old object is destroyed.
 		Bullet bullet = SpareBullets[0];
-		GameObject gameObject = GamePrefabs.instance.GetPrefab(ItemKind.Explosive, ColorKind.Random, true);
-		GameObject gameObject2 =
-			Instantiate(gameObject, BulletSpawn.transform.position, Quaternion.Euler(0f, 0f, angle)) as GameObject;
-		Bullet component = gameObject2.GetComponent<Bullet>() ?? gameObject2.AddComponent<Bullet>();
-		component.Type = ItemKind.Explosive;
-		SpareBullets[0] = component;
+		GameObject prefab = GamePrefabs.instance.GetPrefab(ItemKind.Explosive, ColorKind.Random, true);
+		GameObject explosiveObject =
+			Instantiate(prefab, BulletSpawn.transform.position, Quaternion.Euler(0f, 0f, angle)) as GameObject;
+		Bullet explosive = explosiveObject.GetComponent<Bullet>() ?? explosiveObject.AddComponent<Bullet>();
+		explosive.Type = ItemKind.Explosive;
+		SpareBullets[0] = explosive;
 		Destroy(bullet.gameObject);
 		AssignSpareBullets();
 	}
