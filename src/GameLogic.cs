@@ -1349,9 +1349,9 @@ public partial class GameLogic : MonoBehaviour
 	/// Board coordinates use one unit per cell: column 2 in row 3 sits at (2.5, -3, 0) because odd
 	/// rows are shifted half a cell.
 	/// </summary>
-	public static Vector3 GetTargetPosition(int columnn, int row)
+	public static Vector3 GetTargetPosition(int column, int row)
 	{
-		return new Vector3(columnn + ((row%2 == 1) ? 0.5f : 0f), -row, 0f);
+		return new Vector3(column + (row%2 == 1 ? 0.5f : 0f), -row, 0f);
 	}
 
 	/// <summary>
